@@ -1,7 +1,6 @@
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System;
 using System.Runtime.CompilerServices;
-using WindowsSyranexInstaller.src.com.Microsoft.Windows;
 
 namespace WindowsSyranexInstaller.src
 {

@@ -38,8 +38,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
             pic.SizeMode = PictureBoxSizeMode.Zoom;
             // The image is square and inset by the padding. For example, a width of 500 and
             // padding of 10 give a 100 px column and an 80×80 image.
-            pic.Size = new Size(usbPanel.Width - Constants.Constants.DefaultPadding*2, usbPanel.Width - Constants.Constants.DefaultPadding*2);
-            pic.Margin = new Padding(Constants.Constants.DefaultPadding,Constants.Constants.DefaultPadding,0,0);
+            pic.Size = new Size(usbPanel.Width - Constants.DefaultPadding*2, usbPanel.Width - Constants.DefaultPadding*2);
+            pic.Margin = new Padding(Constants.DefaultPadding,Constants.DefaultPadding,0,0);
             pic.Show();
             usbPanel.Controls.Add(pic);
 

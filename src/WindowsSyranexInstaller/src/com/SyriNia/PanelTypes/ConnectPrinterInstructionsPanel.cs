@@ -105,7 +105,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
             // Layout stays suspended while the remaining rows are added and some hidden, and is
             // resumed once at the end.
             InfoPanel.SuspendLayout();
-            this.CustomBootstrapperApplication.Config.GetDriverConfigStringValue("InputType");
+            CustomBootstrapperApplication.Config.GetDriverConfigStringValue("InputType");
             string wiFiString = Resources.forWiFi_Touchscreen;
             WiFiLabel = new FormattedLabel()
             {
@@ -187,8 +187,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
 
             // A missing value counts as false; only the exact string "True" shows the Wi-Fi text
             // and the same-network hint.
-            if (this.CustomBootstrapperApplication.Config.GetDriverConfigStringValue("PrinterHasWiFi") != null
-                && this.CustomBootstrapperApplication.Config.GetDriverConfigStringValue("PrinterHasWiFi").Equals("True"))
+            if (CustomBootstrapperApplication.Config.GetDriverConfigStringValue("PrinterHasWiFi") != null
+                && CustomBootstrapperApplication.Config.GetDriverConfigStringValue("PrinterHasWiFi").Equals("True"))
             {
                 this.UpdatePrinterHasWiFi(true);
             }
@@ -199,8 +199,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
 
             // Same rule for USB: a missing value or anything but "True" hides the USB
             // instructions.
-            if (this.CustomBootstrapperApplication.Config.GetDriverConfigStringValue("PrinterHasUSB") != null
-               && this.CustomBootstrapperApplication.Config.GetDriverConfigStringValue("PrinterHasUSB").Equals("True"))
+            if (CustomBootstrapperApplication.Config.GetDriverConfigStringValue("PrinterHasUSB") != null
+               && CustomBootstrapperApplication.Config.GetDriverConfigStringValue("PrinterHasUSB").Equals("True"))
             {
                 this.UpdatePrinterHasUSB(true);
             }

@@ -25,14 +25,14 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic
         public static readonly string AvailableDevices = "AvailableDevices";
         public static readonly string SerialNumber = "SerialNumber";
         public static readonly string SelectedLanguage = "SelectedLanguage";
-        public static readonly string NetworkPortOpened = "NetworkPortOpened";
+        public const string NetworkPortOpened = "NetworkPortOpened";
         public static readonly string FoundDevice = "FoundDevice";
         public static readonly string ConnectionType = "ConnectionType";
         public const string InstallerModel = "InstallerModel";
         public static readonly string DisplayRetryButton = "DisplayRetryButton";
-        public static readonly string TotalInstallSize = "TotalInstallSize";
+        public const string TotalInstallSize = "TotalInstallSize";
         public static readonly string CurrentInstallSize = "CurrentInstallSize";
-        public static readonly string CurrentInstallProgress = "CurrentInstallProgress";
+        public const string CurrentInstallProgress = "CurrentInstallProgress";
         public static readonly string SetupApiLogRedirected = "SetupApiLogRedirected";
     }
 
