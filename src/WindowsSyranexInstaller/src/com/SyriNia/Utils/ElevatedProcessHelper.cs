@@ -28,8 +28,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
         bool RunProcess()
         {
             // If the elevation prompt is declined, Start throws and the pipe below is never
-            // opened.
-            elevatedProcess.Start();
+            // opened. The unstarted process is dropped so that Cleanup does not ask it for its exit.
+            try { elevatedProcess.Start(); } catch { elevatedProcess = null; throw; }
             logger?.Log(LogLevel.Analytic, string.Format("Running Exe: [{0}] [{1}]", elevatedProcess.StartInfo.WorkingDirectory, elevatedProcess.StartInfo.FileName));
             logger?.Log(LogLevel.Analytic, string.Format("With args: [{0}]", elevatedProcess.StartInfo.Arguments));
 
