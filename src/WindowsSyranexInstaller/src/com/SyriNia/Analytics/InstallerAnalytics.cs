@@ -11,21 +11,6 @@ using System.Reflection;
 
 namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics
 {
-    internal class StringContent
-    {
-        public string Content { get; }
-        public System.Text.Encoding Encoding { get; }
-        public string MediaType { get; }
-
-        public StringContent(string content, System.Text.Encoding encoding, string mediaType)
-        {
-            this.Encoding = encoding;
-            byte[] contentArray = encoding.GetBytes(content);
-            this.Content = encoding.GetString(contentArray, 0, contentArray.Length);
-            this.MediaType = mediaType;
-        }
-    }
-
     public class InstallerAnalytics
     {
         public CaptureDataOptions CaptureDataStatus { get; private set; }
@@ -179,8 +164,6 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics
         public void SaveCaptureDataStatus(CaptureDataOptions status)
         {
             this.CaptureDataStatus = status;
-            // Upload Local Analytics
-            this.UploadLoggedAnalytics();
             this.SendStatistic("SyranexMayContactMe", status.ToString());
             string clientIdFilePath = Path.Combine(analyticsService.CommonPath, AnalyticsProxy.GuidFileName);
             try

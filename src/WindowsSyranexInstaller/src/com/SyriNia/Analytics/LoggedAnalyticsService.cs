@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Security.AccessControl;
-using System.Security.Principal;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -46,13 +44,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics
                 // Create Directory
                 System.IO.Directory.CreateDirectory(Path.GetDirectoryName(logFilePath));
                 file = File.Open(logFilePath, FileMode.Create);
-                FileSecurity fileSecurity = File.GetAccessControl(logFilePath);
-                fileSecurity.AddAccessRule(new FileSystemAccessRule(
-                    WindowsIdentity.GetCurrent().Name,
-                    FileSystemRights.Modify,
-                    AccessControlType.Allow
-                    ));
-                File.SetAccessControl(logFilePath, fileSecurity);
+                AnalyticsProxy.AddUserToFilePermissions(logFilePath);
             }
 
             if (file != null)
