@@ -179,6 +179,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
             Rectangle r = new Rectangle(0, 0, srcImage.Width, srcImage.Height);
 
             Bitmap result = new System.Drawing.Bitmap(srcImage.Width, srcImage.Height);
+            // Keeps the source DPI, which ResizeImage passes on; Mono's libgdiplus gives a new
+            // bitmap 0 DPI, which SetResolution refuses.
+            result.SetResolution(srcImage.HorizontalResolution, srcImage.VerticalResolution);
             ImageAttributes ia = new ImageAttributes();
 
             // With Color.Transparent no matrix is set, and the image is copied unchanged.

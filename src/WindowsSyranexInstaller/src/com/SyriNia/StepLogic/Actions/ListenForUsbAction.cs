@@ -39,7 +39,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.Actions
                     Worker.RunWorkerAsync();
                     break;
                 case USBStatus.ConnectedEarly:
-                    CustomBootstrapperApplication.Dispatcher.Invoke(new Action(() =>
+                    CustomBootstrapperApplication.Dispatcher.Invoke((Delegate)new Action(() =>
                     {
                         CustomBootstrapperApplication.Manager.ChangeStep("CableDetected");
                     }));
@@ -104,7 +104,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.Actions
                                 CustomBootstrapperApplication.logger?.Log(
                                     Logging.LogLevel.ERROR,
                                     "Giving up after too many consecutive failures while checking for USB device.");
-                                CustomBootstrapperApplication.Dispatcher.Invoke(new Action(() =>
+                                CustomBootstrapperApplication.Dispatcher.Invoke((Delegate)new Action(() =>
                                 {
                                     CustomBootstrapperApplication.Manager.ChangeStep("ConnectionWarning");
                                 }));
@@ -118,7 +118,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.Actions
                             case USBStatus.Connected:
                                 return;
                             case USBStatus.ConnectedEarly:
-                                CustomBootstrapperApplication.Dispatcher.Invoke(new Action(() =>
+                                CustomBootstrapperApplication.Dispatcher.Invoke((Delegate)new Action(() =>
                                 {
                                     CustomBootstrapperApplication.Manager.ChangeStep("CableDetected");
                                 }));

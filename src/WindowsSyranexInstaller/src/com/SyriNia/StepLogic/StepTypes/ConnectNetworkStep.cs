@@ -135,7 +135,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
                 {
                     this.StepManager.Logger.Log(LogLevel.ERROR_OCC, $"Exception while resolving Bonjour service: {ex.Message}");
                     if (!token.IsCancellationRequested)
-                        CustomBootstrapperApplication.Dispatcher.Invoke(new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
+                        CustomBootstrapperApplication.Dispatcher.Invoke((Delegate)new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
                 }
             };
 
@@ -183,7 +183,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
                 // suppresses the warning.
                 Thread.Sleep(1000);
                 if (!token.IsCancellationRequested)
-                    CustomBootstrapperApplication.Dispatcher.Invoke(new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
+                    CustomBootstrapperApplication.Dispatcher.Invoke((Delegate)new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
             }
                 
         }

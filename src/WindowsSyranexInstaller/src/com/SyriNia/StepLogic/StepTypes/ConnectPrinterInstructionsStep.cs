@@ -89,7 +89,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
             }
             else if (e.Error != null)
             {
-                CustomBootstrapperApplication.Dispatcher.Invoke(new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
+                CustomBootstrapperApplication.Dispatcher.Invoke((Delegate)new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
             }
         }
 
@@ -109,7 +109,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
             // A cancelled run never shows the warning.
             if (!foundUSBDevice && !connectedToWifi && !connectionWorker.CancellationPending)
             {
-                CustomBootstrapperApplication.Dispatcher.Invoke(new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
+                CustomBootstrapperApplication.Dispatcher.Invoke((Delegate)new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
             }
         }
 

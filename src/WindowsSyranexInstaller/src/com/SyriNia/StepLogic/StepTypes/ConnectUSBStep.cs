@@ -38,14 +38,14 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
                         StepManager.Context["DriverExists"] = "False";
                         // Dispatcher.Invoke blocks this task until ChangeStep finishes on the UI
                         // thread.
-                        CustomBootstrapperApplication.Dispatcher.Invoke(new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
+                        CustomBootstrapperApplication.Dispatcher.Invoke((Delegate)new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
                     }
                 }
                 catch (Exception ex)
                 {
                     this.StepManager.Logger.Log(LogLevel.ERROR_OCC, $"Exception while checking for USB driver registry key: {ex.Message}");
                     StepManager.Context["DriverExists"] = "False";
-                    CustomBootstrapperApplication.Dispatcher.Invoke(new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
+                    CustomBootstrapperApplication.Dispatcher.Invoke((Delegate)new Action(() => { this.StepManager.ChangeStep(ErrorScreenIds.ConnectionWarning); }));
                 }
             });
             return 0;
