@@ -106,7 +106,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.CustomControls
 
         private void ResizeText()
         {
-            using (Graphics graphics = this.CreateGraphics())
+            // Measured on the screen: CreateGraphics would create the button's window before it
+            // has a parent, and Mono never maps such a window once it has been hidden and shown.
+            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
             {
                 // Available width is MaximumSize.Width minus horizontal padding and margin. With
                 // the defaults that is 300 - 1 - 1 - 5 - 5 = 288 pixels. Each pass drops the font
