@@ -19,9 +19,13 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
-class Program
+public class Program
 {
-    static void Main(string[] args)
+    // Raised with the application's AppDomain before the application is created; the tests'
+    // wizard driver runs in it.
+    public static event Action<AppDomain> DomainCreated;
+
+    public static void Main(string[] args)
     {
         var action = LaunchAction.Install;
         var display = Display.Full;
@@ -51,6 +55,7 @@ class Program
 
         var setup = new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = Path.Combine(folder, "BootstrapperCore.config") };
         AppDomain domain = AppDomain.CreateDomain("BootstrapperCore.config", null, setup);
+        DomainCreated?.Invoke(domain);
         var factory = (IBootstrapperApplicationFactory)domain.CreateInstanceAndUnwrap(typeof(IBootstrapperApplicationFactory).Assembly.FullName, typeof(BootstrapperApplicationFactory).FullName);
         var commandValue = (Command)command;
         engine.Run(factory.Create(engine, ref commandValue));

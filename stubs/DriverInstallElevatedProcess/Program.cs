@@ -4,7 +4,8 @@
 // part of the installer's pipe protocol (see InterProcessCommunication.IpcServer):
 //   -install -driver=NAME    sends a few Progress messages, waiting for each answer, then Finished
 //   -uninstall -driver=NAME  Finished only (the silent uninstall never answers a Progress)
-//   -diagnostic              zips the installer logs found in the temp folder into
+//   -diagnostic              zips the installer logs found in the temp folder (its file log, the
+//                            environment log and the Burn log that WixLogger writes to) into
 //                            %TEMP%\SyranexDriverDiagnostics\Syranex_Support_<timestamp>.zip, then
 //                            Finished; with no log found no zip is made and it reports failure
 // Its own log, SyranexCustomElevatedProcessLog.txt in the temp folder, is merged by the installer.
@@ -50,7 +51,7 @@ class Program
             }
             else if (args.Contains("-diagnostic"))
             {
-                string[] logs = new[] { "SyranexDriverInstallerLog.txt", "EnvironmentManager.log" }
+                string[] logs = new[] { "SyranexDriverInstallerLog.txt", "EnvironmentManager.log", "Burn.log" }
                     .Select(name => Path.Combine(Path.GetTempPath(), name)).Where(File.Exists).ToArray();
 
                 if (logs.Length > 0)
