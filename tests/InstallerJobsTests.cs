@@ -69,6 +69,9 @@ namespace WindowsSyranexInstaller.Tests
                 string[] lines = File.ReadAllLines(guidFile);
                 Assert.True(Guid.TryParse(lines[0], out _));
                 Assert.Equal("Accepted", lines[1]);
+                // The events logged before consent were replayed to the analytics service and the
+                // local log removed; offline the posts fail quietly.
+                Assert.False(File.Exists(Path.Combine(AnalyticsProxy.GetNextGenProgramDataPath(), "SX-410", "InstallLog.txt")));
             }
             finally
             {
