@@ -104,8 +104,8 @@ namespace WindowsSyranexInstaller.Tests
             Assert.Contains("SX-410_127.0.0.1_Port", run.BurnLog);
         }
 
-        [Fact]
-        public void DriverProcessThatCannotStart_ShowsDriverFailed()
+        // A copy of the installer's folder in which the elevated driver process is missing.
+        static string WithoutDriverProcess()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             string outFolder = Path.GetDirectoryName(typeof(InstallerJobsTests).Assembly.Location);
@@ -115,8 +115,13 @@ namespace WindowsSyranexInstaller.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
+            return folder;
+        }
 
-            var run = Start($"-- {ToPrintUtilityInfo} click:Next step:DriverFailed click:Close", folder);
+        [Fact]
+        public void DriverProcessThatCannotStart_ShowsDriverFailed()
+        {
+            var run = Start($"-- {ToPrintUtilityInfo} click:Next step:DriverFailed click:Close", WithoutDriverProcess());
 
             Assert.Equal(0, run.ExitCode);
             Assert.Contains("step DriverFailed", run.Output);
@@ -222,6 +227,15 @@ namespace WindowsSyranexInstaller.Tests
             string zip = run.Output.Split('\n').SkipWhile(line => !line.StartsWith("Support report created:")).ElementAt(1).Trim();
             Assert.StartsWith(Path.Combine(run.TempFolder, "SyranexDriverDiagnostics", "Syranex_Support_"), zip);
             Assert.True(File.Exists(zip));
+        }
+
+        [Fact]
+        public void SupportReport_ReportsAnErrorWhenNoneWasMade()
+        {
+            var run = Start("/diagnostic", WithoutDriverProcess());
+
+            Assert.Equal(0, run.ExitCode);
+            Assert.Contains("Error: The support report could not be created.", run.Output);
         }
 
         [Fact]
