@@ -66,6 +66,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic
             if (StepStack.Count > 0)
             {
                 StepAbstract oldStep = StepStack.Peek();
+                // The old instance stops listening: otherwise every refresh would add one more
+                // listener that refreshes again on the next change.
+                Context.Unsubscribe(oldStep);
                 // Builds a fresh step from the same XML node, which re-applies that step's Context
                 // entries. The old instance stays below it and its OnStop is not called.
                 StepAbstract newStep = StepFactory.CreateNewStepById(oldStep.Id);
