@@ -94,15 +94,38 @@ namespace WindowsSyranexInstaller.Tests
         [Fact]
         public void NetworkConnectionByIp_CreatesThePortAndPrinter()
         {
-            // NetworkConnectionsStep goes to EnterIP when no Bonjour service runs; it cannot ask
-            // Mono's ServiceController, so the run goes there directly.
-            var run = Start($"-- {ToConnectPrinter} goto:EnterIP step:EnterIP set:127.0.0.300 enabled:Next set:127.0.0.1 click:Next " +
+            // No Bonjour service is registered, so NetworkConnectionsStep goes on to EnterIP.
+            var run = Start($"-- {ToConnectPrinter} click:Network step:EnterIP set:127.0.0.300 enabled:Next set:127.0.0.1 click:Next " +
                 @"step:ConnectNetwork context:NetworkPortOpened haskey:SYSTEM\CurrentControlSet\Control\Print\Printers\SX-410 exit");
 
             Assert.Contains("Next enabled False", run.Output);
             Assert.Contains("context NetworkPortOpened=True", run.Output);
             Assert.Contains(@"Printers\SX-410 True", run.Output);
             Assert.Contains("SX-410_127.0.0.1_Port", run.BurnLog);
+        }
+
+        [Fact]
+        public void NetworkConnectionByBonjour_ConnectsThePublishedPrinter()
+        {
+            // avahi-publish plays a printer on the network; the serial number is the end of its name.
+            string serial = new Random().Next(10000000, 99999999).ToString();
+            using (var printer = System.Diagnostics.Process.Start("avahi-publish", $"-s SX-410-{serial} _pdl-datastream._tcp 9100"))
+            {
+                try
+                {
+                    var run = Start($"\"key:SYSTEM\\CurrentControlSet\\Services\\Bonjour Service|Start=2\" -- {ToConnectPrinter} click:Network " +
+                        $"step:NetworkConnections set:SX-410-{serial} click:Next step:ConnectNetwork context:NetworkPortOpened context:SerialNumber context:SelectedDeviceIP exit");
+
+                    Assert.Contains("context NetworkPortOpened=True", run.Output);
+                    Assert.Contains($"context SerialNumber={serial}", run.Output);
+                    string address = run.Output.Split('\n').Single(line => line.StartsWith("context SelectedDeviceIP=")).Split('=')[1].Trim();
+                    Assert.Contains($"SX-410-{serial}_{address}_Port", run.BurnLog);
+                }
+                finally
+                {
+                    printer.Kill();
+                }
+            }
         }
 
         // A copy of the installer's folder in which the elevated driver process is missing.

@@ -20,7 +20,7 @@ namespace WindowsSyranexInstaller.Tests
     ///                             would), NAME[]=VALUE a multi-string; before "--" it is done
     ///                             before the installer starts
     ///   step:ID      waits until step ID is shown     click:NAV  clicks the step's button NAV
-    ///   set:VALUE    fills the panel's check box, list, combo box or text box
+    ///   set:VALUE    fills the panel's check box, list (once VALUE is listed), combo box or text box
     ///   goto:ID      changes step as the dispatcher redirects would (they cannot run under Mono)
     ///   culture      prints the culture of Resources and of the UI thread
     ///   enabled:NAV  prints whether the step's button NAV is enabled
@@ -120,7 +120,10 @@ namespace WindowsSyranexInstaller.Tests
                         OnUiThread(() => CustomBootstrapperApplication.Installer.BeginInvoke(new Action(button.PerformClick)));
                         Thread.Sleep(300);
                         break;
-                    case "set": OnUiThread(() => Fill(Panel(), value)); break;
+                    case "set":
+                        // A list may fill later, as the printers found on the network do.
+                        WaitFor("value " + value, () => OnUiThread(() => Fill(Panel(), value)));
+                        break;
                     case "goto": OnUiThread(() => CustomBootstrapperApplication.Installer.BeginInvoke(new Action(() => CustomBootstrapperApplication.Manager.ChangeStep(value)))); break;
                     case "culture":
                         Console.WriteLine("culture " + Properties.Resources.Culture + " " + OnUiThread(() => Thread.CurrentThread.CurrentUICulture.Name));
@@ -172,7 +175,7 @@ namespace WindowsSyranexInstaller.Tests
                 switch (control)
                 {
                     case CheckBox checkBox: checkBox.Checked = bool.Parse(value); return true;
-                    case ListBox list: list.SelectedItem = list.Items.Cast<object>().First(item => item.ToString() == value); return true;
+                    case ListBox list: list.SelectedItem = list.Items.Cast<object>().FirstOrDefault(item => item.ToString() == value); return list.SelectedItem != null;
                     case ComboBox combo: combo.SelectedItem = combo.Items.Cast<object>().First(item => item.ToString() == value); return true;
                     case TextBox text: text.Text = value; return true;
                 }

@@ -38,7 +38,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
             ServiceController[] allServices = ServiceController.GetServices();
             foreach (var item in allServices)
             {
-                if (item.ServiceName.Equals("Bonjour Service"))
+                // Service names are case-insensitive, and Mono's registry keeps them in lower case.
+                if (item.ServiceName.Equals("Bonjour Service", StringComparison.OrdinalIgnoreCase))
                 {
                     // A new controller is created to read the current status of the service.
                     Boolean running = (new ServiceController("Bonjour Service")).Status == ServiceControllerStatus.Running;
