@@ -50,9 +50,11 @@ namespace WindowsSyranexInstaller.Tests
             Func<int> logged = () => File.Exists(log) ? File.ReadAllLines(log).Count(line => line.Contains("LanguageUsed\tValue:\tDeutsch")) : 0;
             int before = logged();
 
-            var run = Start("-- step:Start set:Dansk step:Start set:Deutsch step:Start culture exit");
+            var run = Start("-- step:Start set:Dansk step:Start set:Deutsch step:Start culture text:Next exit");
 
             Assert.Contains("culture de de", run.Output);
+            // The refreshed step is shown in German, from the satellite assembly.
+            Assert.Contains("Next text LOS GEHT'S", run.Output);
             // Each choice is logged once: a refreshed step no longer leaves its old self listening.
             Assert.Equal(before + 1, logged());
         }

@@ -24,6 +24,7 @@ namespace WindowsSyranexInstaller.Tests
     ///   goto:ID      changes step as the dispatcher redirects would (they cannot run under Mono)
     ///   culture      prints the culture of Resources and of the UI thread
     ///   enabled:NAV  prints whether the step's button NAV is enabled
+    ///   text:NAV     prints the text of the step's button NAV
     ///   context:KEY  prints the step context's value for KEY
     ///   haskey:PATH  prints whether HKLM\PATH exists
     ///   variable:NAME  prints the engine variable NAME
@@ -130,6 +131,9 @@ namespace WindowsSyranexInstaller.Tests
                         break;
                     case "enabled":
                         Console.WriteLine(value + " enabled " + OnUiThread(() => Panel().NavigationButtons[value].Enabled));
+                        break;
+                    case "text":
+                        Console.WriteLine(value + " text " + OnUiThread(() => Panel().NavigationButtons[value].Text));
                         break;
                     case "context": Console.WriteLine("context " + value + "=" + StepManager.SearchContext(value)); break;
                     case "haskey":
