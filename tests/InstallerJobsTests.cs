@@ -37,7 +37,7 @@ namespace WindowsSyranexInstaller.Tests
             Assert.Equal(0, run.ExitCode);
             Assert.Contains("step InstallationComplete", run.Output);
             string log = run.BurnLog;
-            Assert.True(IndexIn(log, "[-install -driver=SX-420]") < IndexIn(log, "Plan begin, 2 packages, action: Install"));
+            Assert.True(IndexIn(log, "[-install \"-driver=SX-420\"]") < IndexIn(log, "Plan begin, 2 packages, action: Install"));
             // The elevated process's own log is merged into the installer log.
             Assert.True(IndexIn(log, "[Client] Started with: -install -driver=SX-420") < IndexIn(log, "Apply complete, result: 0x0"));
         }
@@ -178,18 +178,18 @@ namespace WindowsSyranexInstaller.Tests
 
             Assert.Equal(0, run.ExitCode);
             string log = run.BurnLog;
-            Assert.True(IndexIn(log, "[-uninstall -driver=all]") < IndexIn(log, "Plan begin, 2 packages, action: Uninstall"));
+            Assert.True(IndexIn(log, "[-uninstall \"-driver=all\"]") < IndexIn(log, "Plan begin, 2 packages, action: Uninstall"));
             IndexIn(log, "Apply complete, result: 0x0");
         }
 
         [Fact]
         public void SilentInstall_InstallsTheNamedDriverThenThePackages()
         {
-            var run = Start("/quiet /driver=SX-420");
+            var run = Start("/quiet \"/driver=SX 420\"");
 
             Assert.Equal(0, run.ExitCode);
             string log = run.BurnLog;
-            Assert.True(IndexIn(log, "[-install -driver=SX-420]") < IndexIn(log, "Plan begin, 2 packages, action: Install"));
+            Assert.True(IndexIn(log, "[Client] Driver installed: SX 420") < IndexIn(log, "Plan begin, 2 packages, action: Install"));
             IndexIn(log, "Apply complete, result: 0x0");
         }
 
@@ -220,7 +220,7 @@ namespace WindowsSyranexInstaller.Tests
 
             Assert.Contains("Printer detected. Continuing installation...", run.Output);
             string log = run.BurnLog;
-            Assert.True(IndexIn(log, "[-install -driver=all]") < IndexIn(log, "Plan begin, 2 packages, action: Install"));
+            Assert.True(IndexIn(log, "[-install \"-driver=all\"]") < IndexIn(log, "Plan begin, 2 packages, action: Install"));
         }
 
         [Fact]
@@ -230,7 +230,7 @@ namespace WindowsSyranexInstaller.Tests
 
             Assert.Equal(0, run.ExitCode);
             string log = run.BurnLog;
-            Assert.True(IndexIn(log, "[-uninstall -driver=all]") < IndexIn(log, "Plan begin, 2 packages, action: Uninstall"));
+            Assert.True(IndexIn(log, "[-uninstall \"-driver=all\"]") < IndexIn(log, "Plan begin, 2 packages, action: Uninstall"));
         }
 
         [Fact]
@@ -273,7 +273,7 @@ namespace WindowsSyranexInstaller.Tests
             var run = Start($"{registered} -- {ToConnectPrinter} exit");
 
             string log = run.BurnLog;
-            Assert.True(IndexIn(log, "[-install -driver=SX-410]") < IndexIn(log, "Calling MSI Update..."));
+            Assert.True(IndexIn(log, "[-install \"-driver=SX-410\"]") < IndexIn(log, "Calling MSI Update..."));
             IndexIn(log, "Plan begin, 2 packages, action: Install");
         }
 

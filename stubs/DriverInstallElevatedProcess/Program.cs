@@ -27,6 +27,7 @@ class Program
     static int Main(string[] args)
     {
         Log("Info", "Started with: " + string.Join(" ", args));
+        string driver = args.Where(arg => arg.StartsWith("-driver=")).Select(arg => arg.Substring(8)).FirstOrDefault();
         bool succeeded = true;
         string error = "";
 
@@ -43,11 +44,11 @@ class Program
                     writer.WriteLine("Progress\t{0}\t20", percent);
                     reader.ReadLine();
                 }
-                Log("Info", "Driver installed.");
+                Log("Info", "Driver installed: " + driver);
             }
             else if (args.Contains("-uninstall"))
             {
-                Log("Info", "Driver uninstalled.");
+                Log("Info", "Driver uninstalled: " + driver);
             }
             else if (args.Contains("-diagnostic"))
             {

@@ -44,6 +44,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
 
         public bool Install(string targetPrinterDriver)
         {
+            elevatedProcess?.Close();
             elevatedProcess = CreateElevatedProcess(true, targetPrinterDriver);
 
             return RunProcess();
@@ -51,6 +52,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
 
         public bool Uninstall(string targetPrinterDriver)
         {
+            elevatedProcess?.Close();
             elevatedProcess = CreateElevatedProcess(false, targetPrinterDriver);
 
             return RunProcess();
@@ -58,6 +60,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
 
         public bool RunDiagnostic()
         {
+            elevatedProcess?.Close();
             elevatedProcess = CreateElevatedDiagnosticProcess();
 
             return RunProcess();
@@ -161,12 +164,13 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
 
             if (install)
             {
-                // Example: targetDriver "ABC" gives "-install -driver=ABC".
-                elevatedProcess.StartInfo.Arguments = string.Format("{0} {1}={2}", "-install", "-driver", targetDriver);
+                // Example: targetDriver "A B" gives: -install "-driver=A B". The quotes keep a name
+                // with spaces in one argument.
+                elevatedProcess.StartInfo.Arguments = string.Format("{0} \"{1}={2}\"", "-install", "-driver", targetDriver);
             }
             else
             {
-                elevatedProcess.StartInfo.Arguments = string.Format("{0} {1}={2}", "-uninstall", "-driver", targetDriver);
+                elevatedProcess.StartInfo.Arguments = string.Format("{0} \"{1}={2}\"", "-uninstall", "-driver", targetDriver);
             }
 
             // "runas" only triggers the elevation prompt because UseShellExecute is true. Shell
@@ -257,7 +261,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
                 {
                     try
                     {
-                        using (FileStream fs = File.Open(otherLogFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                        // DeleteOnClose deletes the file as the read closes it, so a delete that
+                        // fails cannot send the loop round to read and relog it again.
+                        using (FileStream fs = new FileStream(otherLogFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose))
                         {
                             logger?.Log(LogLevel.Analytic, string.Format("Transcript of {0} Process Log: ", logPrefix));
 
@@ -295,10 +301,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
                         }
 
                         //Normal exit case where we are able to read the entire contents of the log file and close it out.
-                        //delete the file itself since it's served its purpose
+                        //delete the file itself since it's served its purpose (closing it above has
+                        //done so already, and Delete does not throw for a file that is gone)
                         File.Delete(otherLogFile);
-                        // The using blocks have already closed the file, which the delete
-                        // requires.
                         return true;
                     }
                     catch (IOException)
