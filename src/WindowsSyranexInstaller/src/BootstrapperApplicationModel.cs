@@ -336,7 +336,7 @@ namespace WindowsSyranexInstaller.src
 
         private void OnBootstrapperApplicationProgress(object sender, ProgressEventArgs e)
         {
-            if (this.CurrentProgress < e.ProgressPercentage)
+            if (this.CurrentProgress < e.OverallPercentage)
                 this.CurrentProgress = e.OverallPercentage;
 
             // Each progress callback answers Cancel once IsCanceled is set, which is how a cancel

@@ -123,7 +123,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics {
                 TrackException(description, fatal);
 
                 // Message with exception info
-                Dictionary<string, string> miscParameters = new Dictionary<string, string>();
+                Dictionary<string, string> miscParameters = new Dictionary<string, string>(parameters);
                 // Update with user info like ip address, platform, region, etc.
                 miscParameters.Add("ClientID", this.ClientId);
                 miscParameters.Add("AppVersion", this._appName + " - " + this._appVersion);
@@ -136,6 +136,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics {
                         miscParameters.Add("ipAddress", this._ipAddress);
                     }
                 }
+                TrackEvent(ExceptionCategory, description, ex?.ToString(), miscParameters);
             }
             catch { }
         }
@@ -264,10 +265,11 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics {
                     string serializedData = JsonConvert.SerializeObject(values);
                     StringContent stringContent = new StringContent(serializedData, Encoding.UTF8, "application/json");
                     // Then send using WebClient
-                    new WebClient
+                    using (WebClient webClient = new WebClient
                     {
                         Headers = { [HttpRequestHeader.ContentType] = stringContent.MediaType }
-                    }.UploadString(this._uri, stringContent.Content);
+                    })
+                        webClient.UploadString(this._uri, stringContent.Content);
                 }
                 catch (Exception e)
                 {

@@ -55,7 +55,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics
                     fileEntry += $"{parameterKey}={parameters[parameterKey]}&";
                 }
                 // Replace Last Ampersand with newline.
-                fileEntry.Substring(0, fileEntry.Length - 1);
+                fileEntry = fileEntry.TrimEnd('&');
                 fileEntry += '\n';
                 var fileBytes = Encoding.UTF8.GetBytes(fileEntry);
                 file.Write(fileBytes, 0, fileBytes.Length);

@@ -319,8 +319,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
         private void ClientProcessFinishedMessageReceived(object sender, InterProcessCommunication.ClientProcessFinishedEventArgs e)
         {
             // do this here to avoid cross-thread invocation problems
-            this.clientProcessFinished = true;
+            // The result is stored before the flag, so the polling loop never sees the flag without it.
             this.clientProcessFinishedInfo = e;
+            this.clientProcessFinished = true;
         }
 
         #endregion

@@ -42,7 +42,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
                 if (item.ServiceName.Equals("Bonjour Service", StringComparison.OrdinalIgnoreCase))
                 {
                     // A new controller is created to read the current status of the service.
-                    Boolean running = (new ServiceController("Bonjour Service")).Status == ServiceControllerStatus.Running;
+                    ServiceController bonjourService = new ServiceController("Bonjour Service");
+                    Boolean running = bonjourService.Status == ServiceControllerStatus.Running;
+                    bonjourService.Dispose();
                     if (running)
                     {
                         browser = new Mono.Zeroconf.Providers.Bonjour.ServiceBrowser();
@@ -58,10 +60,12 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
                         }
 
                         StepManager.Context[ContextConsts.BonjourDetected] = "True";
+                        Array.ForEach(allServices, service => service.Dispose());
                         return 0;
                     }
                 }
             }
+            Array.ForEach(allServices, service => service.Dispose());
             StepManager.Context[ContextConsts.BonjourDetected] = "False";
             // ConnectNetworkStep does not browse when Bonjour is absent.
             StepManager.ChangeStep("EnterIP");
