@@ -132,14 +132,14 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes {
         /// <param name="e"></param>
         public override void OnContextChanged(object sender, ContextChangedEventArgs e) {
             base.OnContextChanged(sender, e);
-            // A new AvailableDevices value replaces the whole list. Entries here are decoded
-            // whole, with no split on '-'.
+            // A new AvailableDevices value replaces the whole list. As in InitGUI, only the part of
+            // each entry before the first '-' is decoded.
             if (e.KeyChanged == "AvailableDevices") {
                 ConnectionList.Items.Clear();
                 // Select is lazy, and ToArray is what forces each item to be decoded and added.
                 // Removing ToArray would leave the list empty.
                 e.NewValue.Split(',').Select(s => {
-                    string msg = s;
+                    string msg = s.Split('-').First();
                     string item = Encoding.UTF8.GetString(Convert.FromBase64String(msg));
                     ConnectionList.Items.Add(item);
                     return item;
