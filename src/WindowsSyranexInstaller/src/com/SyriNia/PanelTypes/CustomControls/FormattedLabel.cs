@@ -66,8 +66,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.CustomControls {
             Rectangle wordRectangle = new Rectangle(currentPoint, new Size(width, height));
 
             // Wraps to a new line, one word-height down, when the word would reach the right edge
-            // of the clip rectangle.
-            if (currentPoint.X + wordRectangle.Width >= e.ClipRectangle.X + e.ClipRectangle.Width) {
+            // of the label.
+            if (currentPoint.X + wordRectangle.Width >= Width) {
                 currentPoint = new Point(0, currentPoint.Y + wordRectangle.Height);
             }
             TextRenderer.DrawText(e.Graphics, word, currentFont, currentPoint, ForeColor, TextFormatFlags.SingleLine);
