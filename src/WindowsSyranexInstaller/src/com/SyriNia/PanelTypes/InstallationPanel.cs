@@ -119,7 +119,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
             }
             this.ProgressBar.Width = progressBarWidth;
 
-            this.ProgressDescription.Text = $"{progress} %";
+            this.ProgressDescription.Text = $"{(total > 0 ? progress * 100 / total : 0):0} %";
             // Reaching or passing total calls Finish, also when both are 0, and again on every
             // later update.
             if (progress >= total)

@@ -81,8 +81,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes {
                 width = Convert.ToInt32(ProgressBarOutline.Width * (progress / total), CultureInfo.InvariantCulture);
             }
             ProgressBar.Width = width;
-            // The raw progress value is shown as-is, followed by a percent sign.
-            ProgressDescription.Text = $"{progress} %";
+            // Shown as a whole percentage of total, 0 while total is zero or less.
+            ProgressDescription.Text = $"{(total > 0 ? progress * 100 / total : 0):0} %";
             // Runs on every update where progress is at or past total, including total 0 with
             // progress 0.
             if (progress >= total) {
