@@ -105,8 +105,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
             // Layout stays suspended while the remaining rows are added and some hidden, and is
             // resumed once at the end.
             InfoPanel.SuspendLayout();
-            CustomBootstrapperApplication.Config.GetDriverConfigStringValue("InputType");
-            string wiFiString = Resources.forWiFi_Touchscreen;
+            string inputType = CustomBootstrapperApplication.Config.GetDriverConfigStringValue("InputType");
+            string wiFiString = inputType == "Keyboard" ? Resources.forWiFi_Keyboard : Resources.forWiFi_Touchscreen;
             WiFiLabel = new FormattedLabel()
             {
                 Text = wiFiString + " \n",
