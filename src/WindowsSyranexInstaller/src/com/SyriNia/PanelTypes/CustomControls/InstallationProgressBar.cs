@@ -13,6 +13,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.CustomControls {
                 // the finish colour.
                 LinearGradientBrush brush = new LinearGradientBrush(e.ClipRectangle, CommonColors.BeginProgressBarBlue, CommonColors.FinishProgressBarBlue, LinearGradientMode.Horizontal);
                 e.Graphics.FillRectangle(brush, e.ClipRectangle);
+                brush.Dispose();
             } catch {
                 //suppressing this error, only occurs at 0 width.
             }
@@ -22,7 +23,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.CustomControls {
             base.OnSizeChanged(e);
             // Repaints as soon as Width changes, so SetProgress updates show without waiting for a
             // paint message.
-            OnPaint(new PaintEventArgs(this.CreateGraphics(), this.Bounds));
+            using (Graphics graphics = this.CreateGraphics())
+                OnPaint(new PaintEventArgs(graphics, this.ClientRectangle));
         }
     }
 }
