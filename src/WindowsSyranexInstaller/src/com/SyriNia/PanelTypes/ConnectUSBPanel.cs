@@ -65,7 +65,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes {
             Picture.Image = image;
 
             Description.Text = Properties.Resources.connectedMessage;
-            SizeF size = this.CreateGraphics().MeasureString(Properties.Resources.connectedMessage, Description.Font);
+            using (Graphics graphics = this.CreateGraphics()) {
+                SizeF size = graphics.MeasureString(Properties.Resources.connectedMessage, Description.Font);
+            }
             // Centres the description by splitting the spare width into equal side margins. For
             // example, with a panel 500 wide and a description 300 wide, each margin is 100. If
             // the description is at least as wide as the panel, the margins are left unchanged.
