@@ -249,7 +249,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
             // use.
             Image icon = Image.FromStream(imageStream);
             Bitmap bitmap = RecolorImage(icon, color);
-            bitmap = ResizeImage(bitmap, size);
+            icon.Dispose();
+            using (Bitmap recolored = bitmap)
+                bitmap = ResizeImage(recolored, size);
             BackgroundImage = bitmap;
             // Centered, not stretched, so the size argument alone sets the drawn size.
             BackgroundImageLayout = ImageLayout.Center;
