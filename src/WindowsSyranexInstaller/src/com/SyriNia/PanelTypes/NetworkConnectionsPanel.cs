@@ -103,6 +103,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes {
                 // Centres the text in the item bounds. For example, with bounds 400 wide starting
                 // at 0 and text 100 wide, x = 0 + 200 - 50 = 150.
                 e.Graphics.DrawString(item.ToString(), e.Font, brush, e.Bounds.Left + ((e.Bounds.Width / 2) - (size.Width / 2)), e.Bounds.Top + (e.Bounds.Height - size.Height) / 2);
+                brush.Dispose();
                 // Draw the focus rectangle around the selected item.
                 e.DrawFocusRectangle();
             }

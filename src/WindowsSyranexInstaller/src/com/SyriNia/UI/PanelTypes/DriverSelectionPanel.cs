@@ -113,6 +113,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.UI.PanelTypes
                             e.Font,
                             forecolor, e.Bounds.Left + ((e.Bounds.Width / 2) - (size.Width / 2)),
                             e.Bounds.Top + (e.Bounds.Height - size.Height) / 2);
+                forecolor.Dispose();
 
                 e.DrawFocusRectangle();
             }
