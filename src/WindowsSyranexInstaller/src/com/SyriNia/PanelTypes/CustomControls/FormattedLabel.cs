@@ -36,6 +36,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.CustomControls {
                 }
                 PaintWord(e, word, size, ref currentPoint, currentFont);
             } 
+            boldFont.Dispose();
         }
 
         private void SplitWordByCharacters(PaintEventArgs e, string word, SizeF size, ref Point currentPoint, Font currentFont) {
