@@ -26,7 +26,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Assets
         public static Color DarkBackdropIcon { get; } = Color.FromArgb(40, 50, 70);           // subtle large logo tint over dark bg
 
         // Common
-        public static Font DefaultFont { get; } = new Font("sergio ui", 12);
+        public static Font DefaultFont { get; } = new Font("Segoe UI", 12);
     }
 
     public static class Theme
