@@ -80,6 +80,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.CustomControls
             switch (Style)
             {
                 case NavigationButtonStyle.Box:
+                    Image previous = BackgroundImage;
                     if (Enabled)
                     {
                         BackgroundImage = System.Drawing.Image.FromStream(AssetUtils.GetStream("Button.png"));
@@ -88,6 +89,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.CustomControls
                     {
                         BackgroundImage = System.Drawing.Image.FromStream(AssetUtils.GetStream("DisabledButton.png"));
                     }
+                    previous?.Dispose();
 
                     break;
                 case NavigationButtonStyle.Underline:
@@ -118,6 +120,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.CustomControls
                 {
                     Font oldFont = this.Font;
                     this.Font = new Font(oldFont.FontFamily, oldFont.Size - 1, oldFont.Style);
+                    oldFont.Dispose();
                 }
             }
         }   
