@@ -95,7 +95,7 @@ namespace WindowsSyranexInstaller.src
         private void OnPropertyChanged([CallerMemberName] string propertyName = "")
         {
             if (this.PropertyChanged != null)
-                this.PropertyChanged((object)this, new PropertyChangedEventArgs(propertyName));
+                this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         //other properties that reference engine state
@@ -224,8 +224,7 @@ namespace WindowsSyranexInstaller.src
                 programFilesPath = InstallerHelper.ProgramFilesX86Path;
             }
 
-            programFilesPath = Path.Combine(programFilesPath, manufacturer, productName);
-            return programFilesPath;
+            return Path.Combine(programFilesPath, manufacturer, productName);
         }
 
         public void CatchAndTerminateBPUInstances()
@@ -239,16 +238,16 @@ namespace WindowsSyranexInstaller.src
 
         protected virtual void OnInstallationCompleted(EventArgs e)
         {
-            EventHandler e1 = this.InstallationCompleted;
-            if (e1 != null)
-                e1((object)this, e);
+            EventHandler handler = this.InstallationCompleted;
+            if (handler != null)
+                handler(this, e);
         }
 
         protected virtual void OnInstallationCanceled(EventArgs e)
         {
-            EventHandler e1 = this.InstallationCanceled;
-            if (e1 != null)
-                e1((object)this, e);
+            EventHandler handler = this.InstallationCanceled;
+            if (handler != null)
+                handler(this, e);
         }
 
         protected virtual void OnInstallationFailed(EventArgs e)
@@ -268,9 +267,9 @@ namespace WindowsSyranexInstaller.src
             }
             // The failure is logged before InstallationFailed handlers run.
             this.BootstrapperApplication.EngineLog(LogLevel.Error, statusMsg);
-            EventHandler e1 = this.InstallationFailed;
-            if (e1 != null)
-                e1((object)this, e);
+            EventHandler handler = this.InstallationFailed;
+            if (handler != null)
+                handler(this, e);
         }
 
         /// <summary>
@@ -343,7 +342,7 @@ namespace WindowsSyranexInstaller.src
             // request reaches the engine.
             e.Result = this.IsCanceled ? Result.Cancel : Result.Ok;
 
-            this.BootstrapperApplication.EngineLog(LogLevel.Standard, string.Format("OnBootstrapperApplicationProgress: OverallPercentage: {0} ProgressPercentage: {1} Result: {2}", (object)e.OverallPercentage, (object)e.ProgressPercentage, (object)e.Result));
+            this.BootstrapperApplication.EngineLog(LogLevel.Standard, string.Format("OnBootstrapperApplicationProgress: OverallPercentage: {0} ProgressPercentage: {1} Result: {2}", e.OverallPercentage, e.ProgressPercentage, e.Result));
         }
 
         private void OnBootstrapperApplicationExecuteProgress(object sender, ExecuteProgressEventArgs e)
@@ -358,13 +357,13 @@ namespace WindowsSyranexInstaller.src
         private void OnBootstrapperApplicationExecuteMsiMessage(object sender, ExecuteMsiMessageEventArgs e)
         {
             e.Result = this.IsCanceled ? Result.Cancel : Result.Ok;
-            this.BootstrapperApplication.EngineLog(LogLevel.Standard, string.Format("OnBootstrapperApplicationExecuteMsiMessage: Message: {0} MessageType: {1} PackageId: {2} Result: {3}", (object)e.Message, (object)e.MessageType, (object)e.PackageId, (object)e.Result));
+            this.BootstrapperApplication.EngineLog(LogLevel.Standard, string.Format("OnBootstrapperApplicationExecuteMsiMessage: Message: {0} MessageType: {1} PackageId: {2} Result: {3}", e.Message, e.MessageType, e.PackageId, e.Result));
         }
 
         private void OnBootstrapperApplicationCacheAcquireProgress(object sender, CacheAcquireProgressEventArgs e)
         {
             e.Result = this.IsCanceled ? Result.Cancel : Result.Ok;
-            this.BootstrapperApplication.EngineLog(LogLevel.Standard, string.Format("OnBootstrapperApplicationCacheAcquireProgress: OverallPercentage: {0} Result: {1}", (object)e.OverallPercentage, (object)e.Result));
+            this.BootstrapperApplication.EngineLog(LogLevel.Standard, string.Format("OnBootstrapperApplicationCacheAcquireProgress: OverallPercentage: {0} Result: {1}", e.OverallPercentage, e.Result));
         }
 
         private void OnBootstrapperApplicationExecutePackageBegin(object sender, ExecutePackageBeginEventArgs e)

@@ -158,11 +158,11 @@ namespace WindowsSyranexInstaller.src
             //////////////////////////////////////
             // CHECK IF BPU / BCS ALREADY INSTALLED
             //////////////////////////////////////
-            EnvironmentManager bemDetect = new EnvironmentManager(new FileLogger("EnvironmentManager.log"));
-            syranexPrintUtilityVersionInstalled = bemDetect.GetInstalledSyranexPrintUtilityVersion();
+            EnvironmentManager environmentManager = new EnvironmentManager(new FileLogger("EnvironmentManager.log"));
+            syranexPrintUtilityVersionInstalled = environmentManager.GetInstalledSyranexPrintUtilityVersion();
             syranexPrintUtilityInstalled = syranexPrintUtilityVersionInstalled != null;
 
-            syranexCommunicationServiceVersionInstalled = bemDetect.GetInstalledSyranexCommunicationServiceVersion();
+            syranexCommunicationServiceVersionInstalled = environmentManager.GetInstalledSyranexCommunicationServiceVersion();
             syranexCommunicationServiceInstalled = syranexCommunicationServiceVersionInstalled != null;
 
             // These variables contain key bundle information.
@@ -170,15 +170,15 @@ namespace WindowsSyranexInstaller.src
             //     SyranexCommunicationService package version
             //     Bundle version
             //     Bundle upgrade code
-            BootstrapperApplicationModel = new BootstrapperApplicationModel(new CustomBootstrapperApplicationProxy(this), bemDetect,
+            BootstrapperApplicationModel = new BootstrapperApplicationModel(new CustomBootstrapperApplicationProxy(this), environmentManager,
                 this.Command.GetCommandLineArgs());
 
             // BundleUpgradeCode comes from the model, so the model has to be constructed before
             // this lookup.
-            Version installedBundleVersion = bemDetect.GetInstalledDriverBundleVersion(CustomBootstrapperApplication.BootstrapperApplicationModel.BundleUpgradeCode);
+            Version installedBundleVersion = environmentManager.GetInstalledDriverBundleVersion(CustomBootstrapperApplication.BootstrapperApplicationModel.BundleUpgradeCode);
             bool bundleHasBeenInstalled = installedBundleVersion != null;
 
-            j7300VersionInstalled = bemDetect.GetInstalledJ7300DriverVersion();
+            j7300VersionInstalled = environmentManager.GetInstalledJ7300DriverVersion();
             j7300DriverInstalled = j7300VersionInstalled != null;
 
 
@@ -202,7 +202,7 @@ namespace WindowsSyranexInstaller.src
             logger.Log(LogLevels.None, "Command.Action: " + this.Command.Action.ToString());
             logger.Log(LogLevels.None, "Command.Display: " + this.Command.Display.ToString());
 
-            logger.Log(LogLevels.None, string.Format("Loading Config Information"));
+            logger.Log(LogLevels.None, "Loading Config Information");
             // The same path is built again for StepManager below; keep both in sync.
             string configFilepath = string.Format(@"{0}\printerInformation\installerConfig.xml", proxy.GetExecutablePath());
             foreach (var v in Assembly.GetExecutingAssembly().GetManifestResourceNames())
@@ -242,8 +242,8 @@ namespace WindowsSyranexInstaller.src
                        );
 
 
-            logger.Log(LogLevels.None, string.Format("effectiveAction: " + effectiveAction));
-            logger.Log(LogLevels.None, string.Format("effectiveSilent: " + silent));
+            logger.Log(LogLevels.None, "effectiveAction: " + effectiveAction);
+            logger.Log(LogLevels.None, "effectiveSilent: " + silent);
 
 
 

@@ -94,7 +94,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics {
             {
                 return;
             }
-            Dictionary<string, object> dictionary = SetBaseEventValues();
+            Dictionary<string, object> payload = SetBaseEventValues();
             Dictionary<string, object> exceptionEventDetails = new Dictionary<string, object>();
             exceptionEventDetails.Add("name", ExceptionCategory);
             Dictionary<string, object> exceptionEventValueParams = new Dictionary<string, object>();
@@ -106,8 +106,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics {
             }
             exceptionEventDetails.Add("params", exceptionEventValueParams);
             Dictionary<string, object>[] events = new Dictionary<string, object>[] { exceptionEventDetails };
-            dictionary.Add("events", events);
-            this.PostData(dictionary);
+            payload.Add("events", events);
+            this.PostData(payload);
         }
 
         // Sends data about errors and exceptions. Additionally includes detailed information about exception for tracking.
@@ -211,7 +211,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics {
             {
                 return;
             }
-            Dictionary<string, object> dictionary = SetBaseEventValues();
+            Dictionary<string, object> payload = SetBaseEventValues();
             Dictionary<string, object> eventDetails = new Dictionary<string, object>();
             eventDetails.Add("name", CleanUpEventName(action));
             Dictionary<string, object> eventValueParams = new Dictionary<string, object>();
@@ -227,8 +227,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics {
             }
             eventDetails.Add("params", eventValueParams);
             Dictionary<string, object>[] events = new Dictionary<string, object>[] { eventDetails };
-            dictionary.Add("events", events);
-            this.PostData(dictionary);
+            payload.Add("events", events);
+            this.PostData(payload);
         }
 
         private Dictionary<string,object> AddBasicInfoToEventParams(Dictionary<string,object> eventParametersDictionary, string category, string action)
@@ -280,11 +280,11 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics {
 
         private Dictionary<string, object> SetBaseEventValues()
         {
-            Dictionary<string, object> dictionary = new Dictionary<string, object>();
+            Dictionary<string, object> payload = new Dictionary<string, object>();
             string clientId = this.GetClientId();
-            dictionary.Add("client_id", clientId);
-            dictionary.Add("user_id", clientId);
-            return dictionary;
+            payload.Add("client_id", clientId);
+            payload.Add("user_id", clientId);
+            return payload;
         }
 
         // Checks if userMeasurementId matches either test or production id based

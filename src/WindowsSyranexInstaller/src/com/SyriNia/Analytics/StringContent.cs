@@ -17,8 +17,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Analytics
         public StringContent(string content, Encoding encoding, string mediaType)
         {
             Encoding = encoding;
-            byte[] array = encoding.GetBytes(content);
-            Content = encoding.GetString(array, 0, array.Length);
+            byte[] bytes = encoding.GetBytes(content);
+            Content = encoding.GetString(bytes, 0, bytes.Length);
             MediaType = mediaType;
         }
     }

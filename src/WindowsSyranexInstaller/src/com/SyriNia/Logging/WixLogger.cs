@@ -13,9 +13,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Logging
 
         public void Log(LogLevel level, string message)
         {
-            Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel wixLogLevel = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard;
-            message = $"[{level.ToString()}] {message}";
-            this.CustomBootstrapperApplication.Engine.Log(wixLogLevel, message);
+            this.CustomBootstrapperApplication.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Standard, $"[{level}] {message}");
         }
     }
 }

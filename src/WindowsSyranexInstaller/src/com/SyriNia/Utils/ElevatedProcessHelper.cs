@@ -157,48 +157,46 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
 
         public Process CreateElevatedProcess(bool install, string targetDriver)
         {
-            Process elevatedProcess = new Process();
-            elevatedProcess.StartInfo.UseShellExecute = true;
-            elevatedProcess.StartInfo.WorkingDirectory = CustomBootstrapperApplication.proxy.GetExecutablePath();
-            elevatedProcess.StartInfo.FileName = Path.Combine(CustomBootstrapperApplication.proxy.GetExecutablePath(), "DriverInstallElevatedProcess.exe");
+            Process process = new Process();
+            process.StartInfo.UseShellExecute = true;
+            process.StartInfo.WorkingDirectory = CustomBootstrapperApplication.proxy.GetExecutablePath();
+            process.StartInfo.FileName = Path.Combine(CustomBootstrapperApplication.proxy.GetExecutablePath(), "DriverInstallElevatedProcess.exe");
 
             if (install)
             {
                 // Example: targetDriver "A B" gives: -install "-driver=A B". The quotes keep a name
                 // with spaces in one argument.
-                elevatedProcess.StartInfo.Arguments = string.Format("{0} \"{1}={2}\"", "-install", "-driver", targetDriver);
+                process.StartInfo.Arguments = string.Format("-install \"-driver={0}\"", targetDriver);
             }
             else
             {
-                elevatedProcess.StartInfo.Arguments = string.Format("{0} \"{1}={2}\"", "-uninstall", "-driver", targetDriver);
+                process.StartInfo.Arguments = string.Format("-uninstall \"-driver={0}\"", targetDriver);
             }
 
             // "runas" only triggers the elevation prompt because UseShellExecute is true. Shell
             // execution also rules out redirecting the child's output, so results come back over
             // the pipe and through log files.
-            elevatedProcess.StartInfo.Verb = "runas";
-            elevatedProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            process.StartInfo.Verb = "runas";
+            process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
 
-            return elevatedProcess;
+            return process;
         }
 
         public Process CreateElevatedDiagnosticProcess()
         {
-            Process elevatedProcess = new Process
+            return new Process
             {
                 StartInfo =
                 {
                     UseShellExecute = true,
                     WorkingDirectory = CustomBootstrapperApplication.proxy.GetExecutablePath(),
                     FileName = Path.Combine(CustomBootstrapperApplication.proxy.GetExecutablePath(), "DriverInstallElevatedProcess.exe"),
-                    Arguments = string.Format("{0}", "-diagnostic"),
+                    Arguments = "-diagnostic",
                     Verb = "runas",
                     WindowStyle = ProcessWindowStyle.Hidden
                 }
             };
-
-            return elevatedProcess;
         }
 
         /// <summary>
@@ -284,14 +282,14 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
                                         if (line.Contains(string.Format("[{0}]", level.ToString())))
                                         {
                                             //Get rid of everything up to the log message itself
-                                            int components = level.ToString().Length;
-                                            components += 2; //Pads for the brackets
+                                            int tagLength = level.ToString().Length;
+                                            tagLength += 2; //Pads for the brackets
 
                                             // The +2 skips the closing bracket and the following
                                             // space. Example: "12:00 [Error] Disk full" gives
                                             // IndexOf("Error") = 7, and 7 + 5 + 2 = 14 yields
                                             // "Disk full".
-                                            string strippedLine = line.Substring(line.IndexOf(level.ToString()) + components);
+                                            string strippedLine = line.Substring(line.IndexOf(level.ToString()) + tagLength);
 
                                             logger?.Log(level, string.Format("[{0}] {1}", logPrefix, strippedLine));
                                         }

@@ -64,7 +64,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
 
         /// <summary>
         /// Waits for the printer driver to register a device by polling the registry
-        /// for the setupapi key until it exists or the timeout is reached.
+        /// for the printer key until it exists or the timeout is reached.
         ///
         /// This should only be called if a USB device was connected
         ///
@@ -75,9 +75,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
             // The key is named after ModelName, so a printer registered under another name is
             // never found.
             string modelName = _config.GetDriverConfigStringValue("ModelName");
-            string setupApiKey = $@"SYSTEM\CurrentControlSet\Control\Print\Printers\{modelName}";
+            string printerKey = $@"SYSTEM\CurrentControlSet\Control\Print\Printers\{modelName}";
 
-            _logger.Log(LogLevel.Analytic, $"Waiting for printer registry key: {setupApiKey}");
+            _logger.Log(LogLevel.Analytic, $"Waiting for printer registry key: {printerKey}");
 
             Stopwatch timer = Stopwatch.StartNew();
 
@@ -85,7 +85,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
             // the whole time.
             while (timer.Elapsed.TotalSeconds < RegistryPollTimeoutSeconds)
             {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(setupApiKey))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(printerKey))
                 {
                     if (key != null)
                     {
