@@ -32,16 +32,16 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
             usbPanel.Margin = Padding.Empty;
 
             // Image.FromStream needs its stream to stay open for as long as the image is used.
-            var img = Image.FromStream(AssetUtils.GetStream("usb_warning.png"));
-            var pic = new PictureBox();
-            pic.Image = img;
-            pic.SizeMode = PictureBoxSizeMode.Zoom;
+            var usbWarningImage = Image.FromStream(AssetUtils.GetStream("usb_warning.png"));
+            var usbWarningPicture = new PictureBox();
+            usbWarningPicture.Image = usbWarningImage;
+            usbWarningPicture.SizeMode = PictureBoxSizeMode.Zoom;
             // The image is square and inset by the padding. For example, a width of 500 and
             // padding of 10 give a 100 px column and an 80×80 image.
-            pic.Size = new Size(usbPanel.Width - Constants.DefaultPadding*2, usbPanel.Width - Constants.DefaultPadding*2);
-            pic.Margin = new Padding(Constants.DefaultPadding,Constants.DefaultPadding,0,0);
-            pic.Show();
-            usbPanel.Controls.Add(pic);
+            usbWarningPicture.Size = new Size(usbPanel.Width - Constants.DefaultPadding*2, usbPanel.Width - Constants.DefaultPadding*2);
+            usbWarningPicture.Margin = new Padding(Constants.DefaultPadding,Constants.DefaultPadding,0,0);
+            usbWarningPicture.Show();
+            usbPanel.Controls.Add(usbWarningPicture);
 
             imagePanel.Controls.Add(usbPanel);
             // Equal minimum and maximum sizes fix the panel's size. For example, 500×400 gives
@@ -51,52 +51,52 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
 
             SetTitle(WindowsSyranexInstaller.Properties.Resources.beforeWeBegin).TextAlign = ContentAlignment.TopLeft;
 
-            var panel1 = new FlowLayoutPanel();
-            panel1.FlowDirection = FlowDirection.LeftToRight;
-            panel1.Width = Width;
+            var usbWarningRow = new FlowLayoutPanel();
+            usbWarningRow.FlowDirection = FlowDirection.LeftToRight;
+            usbWarningRow.Width = Width;
             // Each warning row is an eighth of the resized panel height, so 40 px for a 320 px
             // panel.
-            panel1.Height = TopDownPanel.Height / 8;
+            usbWarningRow.Height = TopDownPanel.Height / 8;
 
-            var pb1 = new PictureBox();
-            pb1.Image = Image.FromStream(AssetUtils.GetStream("baseline_info_black_48dp.png"));
-            pb1.SizeMode = PictureBoxSizeMode.Zoom;
-            pb1.Size = new Size(20,20);
-            pb1.Show();
+            var usbWarningIcon = new PictureBox();
+            usbWarningIcon.Image = Image.FromStream(AssetUtils.GetStream("baseline_info_black_48dp.png"));
+            usbWarningIcon.SizeMode = PictureBoxSizeMode.Zoom;
+            usbWarningIcon.Size = new Size(20,20);
+            usbWarningIcon.Show();
             
 
-            var infoText1 = new Label() {AutoSize = true };
-            infoText1.Text = WindowsSyranexInstaller.Properties.Resources.usbWarning;
+            var usbWarningText = new Label() {AutoSize = true };
+            usbWarningText.Text = WindowsSyranexInstaller.Properties.Resources.usbWarning;
             // A maximum height of 0 means no limit, so the text wraps at three quarters of the
             // panel width and grows downward.
-            infoText1.MaximumSize = new Size(TopDownPanel.Width * 3 / 4, 0);
+            usbWarningText.MaximumSize = new Size(TopDownPanel.Width * 3 / 4, 0);
 
-            panel1.Controls.Add(pb1);
-            panel1.Controls.Add(infoText1);
+            usbWarningRow.Controls.Add(usbWarningIcon);
+            usbWarningRow.Controls.Add(usbWarningText);
 
-            TopDownPanel.Controls.Add(panel1);
-
-
-            var panel2 = new FlowLayoutPanel();
-            panel2.FlowDirection = FlowDirection.LeftToRight;
-            panel2.Width = Width;
-            panel2.Height = TopDownPanel.Height / 8;
-
-            var pb2 = new PictureBox();
-            pb2.Image = Image.FromStream(AssetUtils.GetStream("baseline_info_black_48dp.png"));
-            pb2.SizeMode = PictureBoxSizeMode.Zoom;
-            pb2.Size = new Size(20, 20);
-            pb2.Show();
+            TopDownPanel.Controls.Add(usbWarningRow);
 
 
-            var infoText2 = new Label() { AutoSize = true };
-            infoText2.Text = WindowsSyranexInstaller.Properties.Resources.windowsInputWarning;
-            infoText2.MaximumSize = new Size(TopDownPanel.Width * 3 / 4, 0);
+            var inputWarningRow = new FlowLayoutPanel();
+            inputWarningRow.FlowDirection = FlowDirection.LeftToRight;
+            inputWarningRow.Width = Width;
+            inputWarningRow.Height = TopDownPanel.Height / 8;
 
-            panel2.Controls.Add(pb2);
-            panel2.Controls.Add(infoText2);
+            var inputWarningIcon = new PictureBox();
+            inputWarningIcon.Image = Image.FromStream(AssetUtils.GetStream("baseline_info_black_48dp.png"));
+            inputWarningIcon.SizeMode = PictureBoxSizeMode.Zoom;
+            inputWarningIcon.Size = new Size(20, 20);
+            inputWarningIcon.Show();
 
-            TopDownPanel.Controls.Add(panel2);
+
+            var inputWarningText = new Label() { AutoSize = true };
+            inputWarningText.Text = WindowsSyranexInstaller.Properties.Resources.windowsInputWarning;
+            inputWarningText.MaximumSize = new Size(TopDownPanel.Width * 3 / 4, 0);
+
+            inputWarningRow.Controls.Add(inputWarningIcon);
+            inputWarningRow.Controls.Add(inputWarningText);
+
+            TopDownPanel.Controls.Add(inputWarningRow);
             // Adding TopDownPanel here moves it into the right column, beside usbPanel.
             imagePanel.Controls.Add(TopDownPanel);
             Controls.Remove(TopDownPanel);

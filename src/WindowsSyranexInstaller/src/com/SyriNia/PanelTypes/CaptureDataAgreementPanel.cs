@@ -76,7 +76,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
 
             // Clicking the icon does not print; it saves the licence to a file the user picks.
             PrintButton.Click += (s, e) => {
-                printLicenseAgreement();
+                SaveLicenseAgreement();
             };
 
             licenseHeading.Controls.Add(PrintButton);
@@ -142,7 +142,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
             NavigationButtons["No"].Enabled = AgreeLicenseCheckBox.Checked;
         }
 
-        private void printLicenseAgreement()
+        private void SaveLicenseAgreement()
         {
             SaveFileDialog save = new SaveFileDialog();
             save.Filter = "Rich Text Format|*.rtf";
@@ -154,8 +154,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
                 Stream fileStream = save.OpenFile();
                 // The stored RTF markup is written unchanged as UTF-8 bytes, so the file holds the
                 // same RTF source the text box was loaded from.
-                string licenseString = License.licenseBody;
-                byte[] licenseBytes = Encoding.UTF8.GetBytes(licenseString);
+                byte[] licenseBytes = Encoding.UTF8.GetBytes(License.licenseBody);
 
                 fileStream.Write(licenseBytes, 0, licenseBytes.Length);
                 fileStream.Close();

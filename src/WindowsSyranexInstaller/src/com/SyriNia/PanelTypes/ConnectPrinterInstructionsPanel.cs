@@ -240,14 +240,14 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
                 Margin = new Padding(0, 5, 0, 5),
                         
             };
-            PictureBox infoPictureNetworkTcpWarning = new PictureBox
+            PictureBox infoPictureUsbWarning = new PictureBox
             {
                 Image = Image.FromStream(global::com.SyriNia.Utils.AssetUtils.GetStream("baseline_info_black_48dp.png")),
                 SizeMode = PictureBoxSizeMode.Zoom,
                 Size = new Size(20, 20)
             };
-            infoPictureNetworkTcpWarning.Show();
-            FormattedLabel infoNetworkTcpWarning = new FormattedLabel
+            infoPictureUsbWarning.Show();
+            FormattedLabel infoUsbWarning = new FormattedLabel
             {
                 Text = Resources.changeConnectionWarning,
                 AutoSize = true,
@@ -255,8 +255,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
                 MaximumSize = new Size(Width - 210, 0),
                 Font = normalFont,
             };
-            this.USBWarning.Controls.Add(infoPictureNetworkTcpWarning);
-            this.USBWarning.Controls.Add(infoNetworkTcpWarning);
+            this.USBWarning.Controls.Add(infoPictureUsbWarning);
+            this.USBWarning.Controls.Add(infoUsbWarning);
             // When called from InitGUI this suspend nests inside the one begun there, so layout
             // still waits for the outer ResumeLayout.
             this.InfoPanel.SuspendLayout();

@@ -66,7 +66,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes {
 
             Description.Text = Properties.Resources.connectedMessage;
             using (Graphics graphics = this.CreateGraphics()) {
-                SizeF size = graphics.MeasureString(Properties.Resources.connectedMessage, Description.Font);
+                graphics.MeasureString(Properties.Resources.connectedMessage, Description.Font);
             }
             // Centres the description by splitting the spare width into equal side margins. For
             // example, with a panel 500 wide and a description 300 wide, each margin is 100. If

@@ -61,8 +61,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes {
                 // AvailableDevices is a comma-separated list. Only the part of each entry before
                 // the first '-' is base-64 decoded as UTF-8, and that text is what the user sees.
                 ConnectionList.Items.AddRange(StepManager.SearchContext("AvailableDevices").Split(',').Select(s => {
-                    string msg = s.Split('-').First();
-                    return Encoding.UTF8.GetString(Convert.FromBase64String(msg));
+                    string encodedName = s.Split('-').First();
+                    return Encoding.UTF8.GetString(Convert.FromBase64String(encodedName));
                 }).ToArray());
             }
             TopDownPanel.Controls.Add(ConnectionList);
@@ -140,8 +140,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes {
                 // Select is lazy, and ToArray is what forces each item to be decoded and added.
                 // Removing ToArray would leave the list empty.
                 e.NewValue.Split(',').Select(s => {
-                    string msg = s.Split('-').First();
-                    string item = Encoding.UTF8.GetString(Convert.FromBase64String(msg));
+                    string encodedName = s.Split('-').First();
+                    string item = Encoding.UTF8.GetString(Convert.FromBase64String(encodedName));
                     ConnectionList.Items.Add(item);
                     return item;
                 }).ToArray();

@@ -72,8 +72,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes
                 // A resource name is this prefix plus the filename, so "logo.png" becomes
                 // "WindowsSyranexInstaller.src.com.SyriNia.Assets.logo.png". If no resource has
                 // that name, the call returns null rather than throwing.
-                var stream = assembly.GetManifestResourceStream(@"WindowsSyranexInstaller.src.com.SyriNia.Assets." + filename);
-                return stream;
+                return assembly.GetManifestResourceStream(@"WindowsSyranexInstaller.src.com.SyriNia.Assets." + filename);
             }
             catch
             {

@@ -41,23 +41,23 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.CustomControls {
 
         private void SplitWordByCharacters(PaintEventArgs e, string word, SizeF size, ref Point currentPoint, Font currentFont) {
             string newWord = "";
-            SizeF newWord_size = new Size(0,0);
+            SizeF newWordSize = new Size(0,0);
             foreach (char character in word) {
                 // Builds chunks character by character. When adding the next character would
                 // exceed Width, the chunk so far is painted and that character starts a new one.
-                SizeF newWord_character = TextRenderer.MeasureText(newWord + character.ToString(), currentFont);
-                if (newWord_character.Width > Width) {
-                    PaintWord(e, newWord, newWord_size, ref currentPoint, currentFont);
+                SizeF candidateSize = TextRenderer.MeasureText(newWord + character.ToString(), currentFont);
+                if (candidateSize.Width > Width) {
+                    PaintWord(e, newWord, newWordSize, ref currentPoint, currentFont);
                     newWord = character.ToString();
-                    newWord_size = TextRenderer.MeasureText(newWord, currentFont);
+                    newWordSize = TextRenderer.MeasureText(newWord, currentFont);
                 }
                 else {
                     newWord += character.ToString();
-                    newWord_size = newWord_character;
+                    newWordSize = candidateSize;
                 }                 
             }  
             if (newWord.Length > 0) {
-                PaintWord(e, newWord, newWord_size, ref currentPoint, currentFont);
+                PaintWord(e, newWord, newWordSize, ref currentPoint, currentFont);
             }
         }
 

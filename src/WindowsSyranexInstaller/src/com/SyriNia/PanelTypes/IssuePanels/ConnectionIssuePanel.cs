@@ -47,9 +47,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.IssuePanels
 
             SetTitle(Properties.Resources.connectionIssueTitle)
                 .TextAlign = ContentAlignment.TopLeft;
-            var element = SetDescription(Properties.Resources.connectionIssueDescription, 0, ContentAlignment.TopLeft, "", "");
-            element.MaximumSize = this.TopDownPanel.Size;
-            element.Margin = new Padding(10, 0, 20, 0);
+            var description = SetDescription(Properties.Resources.connectionIssueDescription, 0, ContentAlignment.TopLeft, "", "");
+            description.MaximumSize = this.TopDownPanel.Size;
+            description.Margin = new Padding(10, 0, 20, 0);
             // TopDownPanel moves into the row, and the row takes its place on this panel.
             flowLayoutPanel.Controls.Add(this.TopDownPanel);
             this.Controls.Remove(this.TopDownPanel);

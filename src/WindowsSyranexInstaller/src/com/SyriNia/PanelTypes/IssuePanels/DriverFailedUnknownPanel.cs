@@ -22,11 +22,11 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.PanelTypes.IssuePanels
 
             SetTitle(Properties.Resources.driverFailedTitle)
                 .TextAlign = ContentAlignment.TopLeft;
-            var element = SetDescription(Properties.Resources.driverFailedDescription, 0, ContentAlignment.TopLeft, "", "");
+            var description = SetDescription(Properties.Resources.driverFailedDescription, 0, ContentAlignment.TopLeft, "", "");
             // Capping the size at TopDownPanel makes the description wrap instead of widening it.
             // The right margin leaves 20 pixels free.
-            element.MaximumSize = this.TopDownPanel.Size;
-            element.Margin = new Padding(0, 0, 20, 0);
+            description.MaximumSize = this.TopDownPanel.Size;
+            description.Margin = new Padding(0, 0, 20, 0);
 
             AddSupportLink(Properties.Resources.AboutTabTechSupportUnitedStates + " ", "vendor-us.example/techsupport", "https://www.vendor-us.example/techsupport");
             AddSupportLink(Properties.Resources.AboutTabTechSupportCanada + " ", "vendor-ca.example/contact-us", "https://www.vendor-ca.example/contact-us");

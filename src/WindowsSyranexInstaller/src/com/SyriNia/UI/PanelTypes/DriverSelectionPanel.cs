@@ -101,19 +101,19 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.UI.PanelTypes
                    
                 }
                 e.DrawBackground();
-                object i = lb.Items[e.Index];
+                object item = lb.Items[e.Index];
 
             // Calculate the offset required
-                SizeF size = e.Graphics.MeasureString(i.ToString(), e.Font);
-                Brush forecolor = new SolidBrush(e.ForeColor);
+                SizeF size = e.Graphics.MeasureString(item.ToString(), e.Font);
+                Brush brush = new SolidBrush(e.ForeColor);
 
                 // Centres the text in the item bounds. Example: width 300 and text width 120 gives
                 // x = Left + 150 − 60 = Left + 90.
-                e.Graphics.DrawString(i.ToString(),
+                e.Graphics.DrawString(item.ToString(),
                             e.Font,
-                            forecolor, e.Bounds.Left + ((e.Bounds.Width / 2) - (size.Width / 2)),
+                            brush, e.Bounds.Left + ((e.Bounds.Width / 2) - (size.Width / 2)),
                             e.Bounds.Top + (e.Bounds.Height - size.Height) / 2);
-                forecolor.Dispose();
+                brush.Dispose();
 
                 e.DrawFocusRectangle();
             }
