@@ -40,7 +40,6 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic
         /// </summary>
         public virtual void OnContextChanged(object sender, ContextChangedEventArgs e)
         {
-            string keyChanged = e.KeyChanged;
         }
 
         public virtual void OnChangeStep(object sender, ChangeStepEventArgs e)

@@ -152,11 +152,11 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
             try
             {
                 string deviceName = StepManager.SearchContext(ContextConsts.SelectedDeviceName);
-                string printerName = CustomBootstrapperApplication.Config.GetDriverConfigStringValue("ModelName");
+                string modelName = CustomBootstrapperApplication.Config.GetDriverConfigStringValue("ModelName");
 
                 if (deviceName == null)
                 {
-                    deviceName = printerName;
+                    deviceName = modelName;
                 }
 
                 NetworkPrinterHelper npHelper = new NetworkPrinterHelper(CustomBootstrapperApplication.proxy, CustomBootstrapperApplication.Config, this.StepManager.Logger);

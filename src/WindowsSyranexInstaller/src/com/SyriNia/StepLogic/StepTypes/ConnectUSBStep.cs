@@ -57,22 +57,20 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
         private bool ConfirmDriver()
         {
             string driverName = CustomBootstrapperApplication.Config.GetDriverConfigStringValue("ModelName");
-            var isDriverInstalled = WindowsProxy.GetSystemProxy().CheckIfDriverExists(driverName);
-
-            return isDriverInstalled;
+            return WindowsProxy.GetSystemProxy().CheckIfDriverExists(driverName);
         }
 
         private bool ConfirmPrinterRegistryKey()
         {
             UsbPrinterHelper upHelper = new UsbPrinterHelper(CustomBootstrapperApplication.proxy, CustomBootstrapperApplication.Config, CustomBootstrapperApplication.logger);
-            bool printerNameSet = upHelper.WaitForPrinterRegistryKey();
+            bool printerKeyFound = upHelper.WaitForPrinterRegistryKey();
 
-            if (printerNameSet)
+            if (printerKeyFound)
             {
                 // The InstallType statistic is sent only when the key is found.
                 CustomBootstrapperApplication.Analytics.SendStatistic("InstallType", "USB");
             }
-            return printerNameSet;
+            return printerKeyFound;
         }
     }
 }

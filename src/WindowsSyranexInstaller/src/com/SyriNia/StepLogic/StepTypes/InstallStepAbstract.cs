@@ -66,11 +66,9 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
 
             #region Perform the elevated process...
 
-            int elevatedProcessResult = RunElevatedProcess(install);
+            return RunElevatedProcess(install);
 
             #endregion
-
-            return elevatedProcessResult;
         }
 
         // There is not a really accurate way to figure out how many steps an uninstallation (from inf file) will require... so just kind of hard-coding something in

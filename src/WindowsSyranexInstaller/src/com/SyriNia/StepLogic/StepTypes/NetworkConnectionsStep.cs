@@ -74,8 +74,6 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
 
         private void Browser_ServiceAdded(object o, Mono.Zeroconf.ServiceBrowseEventArgs args)
         {
-            Mono.Zeroconf.Providers.Bonjour.ServiceBrowseEventArgs mdnsArg = args as Mono.Zeroconf.Providers.Bonjour.ServiceBrowseEventArgs;
-
             // Prefer bonjour name, or model name for searching.
             var bonjourName = CustomBootstrapperApplication.Config.GetDriverConfigStringValue("BonjourName");
             if (bonjourName == null)

@@ -42,9 +42,8 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.StepLogic.StepTypes
 
             // A missing INF file throws here, and First() throws when no line contains
             // "DriverVer".
-            string[] settingsText = File.ReadAllLines(infPath);
-            string driverVersion = settingsText.Where(x => x.Contains("DriverVer")).First().Split(',').Last().Trim();
-            return driverVersion;
+            string[] infLines = File.ReadAllLines(infPath);
+            return infLines.Where(x => x.Contains("DriverVer")).First().Split(',').Last().Trim();
         }
 
         public override int OnRun()
