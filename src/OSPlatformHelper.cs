@@ -10,7 +10,7 @@ namespace com.SyriNia.src.InstallLogic
     /// </summary>
     public static class OSPlatformHelper
     {
-        private static IList<string> _exisitngOSPlatforms = new List<string>() {"Windows NT 6.3", "Windows NT 6.2", "Windows NT 6.1", "Windows NT 6.0",
+        private static IList<string> _existingOSPlatforms = new List<string>() {"Windows NT 6.3", "Windows NT 6.2", "Windows NT 6.1", "Windows NT 6.0",
                     "Windows NT 5.2", "Windows NT 5.1", "Windows NT 5.01", "Windows NT 5.0", "Windows NT 4.0", "Windows 98; Win 9x 4.90",
                     "Win 9x 4.90", "Windows 98", "Windows 95", "Windows CE"};
 
@@ -19,7 +19,7 @@ namespace com.SyriNia.src.InstallLogic
             String currentVersion = System.Environment.OSVersion.ToString();
             // The first substring match wins, so order matters: "Windows NT 5.01" must precede
             // "Windows NT 5.0", and "Windows 98; Win 9x 4.90" must precede its two parts.
-            foreach (String existingOSPlatform in _exisitngOSPlatforms)
+            foreach (String existingOSPlatform in _existingOSPlatforms)
             {
                 if (currentVersion.Contains(existingOSPlatform))
                 {

@@ -55,7 +55,7 @@ namespace WindowsSyranexInstaller.Tests
             Assert.Contains("culture de de", run.Output);
             // The refreshed step is shown in German, from the satellite assembly.
             Assert.Contains("Next text LOS GEHT'S", run.Output);
-            // Each choice is logged once: a refreshed step no longer leaves its old self listening.
+            // Each choice is logged once: a refreshed step does not leave its old self listening.
             Assert.Equal(before + 1, logged());
         }
 

@@ -12,7 +12,7 @@ namespace com.SyriNia.Wizard
         /// <summary>
         /// Get the string value of "keyName" from context. If not present return the default value.
         /// </summary>
-        string GetStringpProperty(string keyName, string defaultValue);
+        string GetStringProperty(string keyName, string defaultValue);
 
         /// <summary>
         /// Takes an int default but returns a string, so callers convert the returned text
