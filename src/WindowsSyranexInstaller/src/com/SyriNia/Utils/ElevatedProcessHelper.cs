@@ -299,9 +299,7 @@ namespace WindowsSyranexInstaller.src.com.SyriNia.Utils
                         }
 
                         //Normal exit case where we are able to read the entire contents of the log file and close it out.
-                        //delete the file itself since it's served its purpose (closing it above has
-                        //done so already, and Delete does not throw for a file that is gone)
-                        File.Delete(otherLogFile);
+                        //Closing it above has deleted the file, since it's served its purpose.
                         return true;
                     }
                     catch (IOException)
